@@ -32,6 +32,19 @@ using Point = System.Drawing.Point;
 
 namespace WindowsFormsApp1
 {
+    public static class Program
+    {
+        /// <summary>
+        /// Loads the shared state, then runs the store window.
+        /// </summary>
+        [STAThread]
+        public static void Main()
+        {
+            Global.Initialize();
+            Application.Run(new Form2());
+        }
+    }
+
     /// <summary>
     /// Card list window: a fixed 44 px title bar (panel1) over a clipped container whose inner
     /// content panel is shifted vertically by a custom scrollbar.
@@ -233,9 +246,9 @@ namespace WindowsFormsApp1
                     }
                     else
                     {
-                        // Not yet owned: Progress1 takes over and this window is only hidden, so
-                        // its OnClosed does not fire.
-                        Progress1 form = new Progress1();
+                        // Not yet owned: the payment window Form3 takes over and this window is
+                        // only hidden, so its OnClosed does not fire.
+                        Form3 form = new Form3();
                         form.Show();
                         this.Hide();
                     }
