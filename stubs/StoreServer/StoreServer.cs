@@ -62,7 +62,7 @@ namespace StoreServer
                     try
                     {
                         var context = listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                        new Thread(() => Answer(context)) { IsBackground = true }.Start();
                     }
                     catch (Exception) when (!listener.IsListening)
                     {
