@@ -111,7 +111,9 @@ namespace WindowsFormsApp1
                 Cursor = System.Windows.Forms.Cursors.Hand
             };
             // Application.Exit closes every open form, not just this dialog.
-            closeBtn2.Click += (s, e) => { Application.Exit() ; };
+            // Under Mono, Application.Exit from this modal dialog ends only the dialog's loop and
+            // Form3's OnClosed never runs, so the process is ended here as well.
+            closeBtn2.Click += (s, e) => { Application.Exit() ; Environment.Exit(0); };
             mainpanel.Controls.Add(closeBtn2);
 
             // When pdm is null, no channel buttons are created and no payment is started, so the

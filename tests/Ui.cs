@@ -28,6 +28,7 @@ namespace Tests
     {
         public static void Setup()
         {
+            GC.KeepAlive(Store.Server);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Global.Initialize().gamePath = Path.Combine(Path.GetTempPath(), "games-" + Guid.NewGuid().ToString("N"));
             Global.Initialize().buyed = false;
