@@ -169,9 +169,9 @@ namespace WindowsFormsApp1
             LogHelp.Info($"{exepath}");
             if (File.Exists(exepath))
             {
-                // The launcher string is also used as the shortcut name. A launcher game.exe
-                // becomes game.exe.lnk on the desktop.
-                CreateDesktopShortcut(exepath,Global.Initialize().GameDetailChooseNow.Launcher);
+                // The launcher's file name is also used as the shortcut name. A launcher
+                // bin\game.exe becomes game.exe.lnk on the desktop.
+                CreateDesktopShortcut(exepath,Path.GetFileName(exepath));
                 StartExternalExe(exepath);
 
             }

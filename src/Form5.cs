@@ -153,9 +153,9 @@ namespace WindowsFormsApp1
 
 
 
-                    // Clearing paying makes any running poll loop stop at its next check. The 200
-                    // ms pause on the UI thread gives that loop a chance to see the flag before
-                    // StartPaying sets it true again.
+                    // Clearing paying makes any running poll loop stop at its next check. A loop
+                    // that misses the cleared flag during the 200 ms pause still stops, as
+                    // StartPaying begins a new round.
                     wechatBtn.Click += (s, e) => {
                         //切换所有
                         paying = false;
@@ -208,6 +208,7 @@ namespace WindowsFormsApp1
                         // The flag is set before the order request so that the loop started below
                         // sees it true.
                         paying = true;
+                        var round = ++payRound;
                         // The order carries the chosen channel and currency, the first item's id
                         // and sale price, and the machine info serialised to JSON as the machine
                         // code.
@@ -230,10 +231,10 @@ namespace WindowsFormsApp1
                             // getPayV2, so each loop polls only its own order's hash key. It calls
                             // GetInfoV2 about every 50 ms plus the request time. It ends when
                             // paying becomes false, either after status 3 or when a channel is
-                            // clicked.
+                            // clicked, or when a later StartPaying has begun a new round.
                             Task.Factory.StartNew(() =>
                             {
-                                while (paying)
+                                while (paying && round == payRound)
                                 {
                                     Thread.Sleep(50);
                                     var getinfoV2 = ApiDomain.I().GetInfoV2(getPayV2.Data.HashKey);
@@ -280,7 +281,12 @@ namespace WindowsFormsApp1
         /// This flag is written by the UI thread and by a polling task, and each polling loop reads
         /// it as its exit condition.
         /// </summary>
-        private bool paying;
+        private volatile bool paying;
+        /// <summary>
+        /// Counts the StartPaying calls that start a loop; a loop whose round is no longer the
+        /// latest ends at its next check.
+        /// </summary>
+        private volatile int payRound;
         private Panel mainpanel;
         private Panel rightPanel;
         private Label priceLabel;

@@ -444,7 +444,12 @@ namespace WindowsFormsApp1
         /// Shared between the UI thread and the polling task: the poll loop runs while this is
         /// true, and StartPaying sets it only after a goods price is found.
         /// </summary>
-        private bool paying = false;
+        private volatile bool paying = false;
+        /// <summary>
+        /// Counts the StartPaying calls that set paying; a loop whose round is no longer the latest
+        /// ends at its next check.
+        /// </summary>
+        private volatile int payRound;
         private Label scanHint;
         private Timer countdownTimer;
         private Label countdown;
@@ -738,6 +743,7 @@ namespace WindowsFormsApp1
                 if (result.Data.Count > 0)
                 {
                     paying = true;
+                    var round = ++payRound;
                     priceLabel.Text = $"限时活动: {result.Data[0].Price}元";
                     // The saving is formatted with two decimals, e.g. ExchangePrice 158 and Price
                     // 29 display as 129.00.
@@ -756,8 +762,9 @@ namespace WindowsFormsApp1
                         Task.Factory.StartNew(() =>
                         {
                             // Polls GetInfoV2 roughly every 50 ms plus request time, for as long
-                            // as paying stays true, independent of the countdown.
-                            while (paying)
+                            // as paying stays true and no later StartPaying has begun a new round,
+                            // independent of the countdown.
+                            while (paying && round == payRound)
                             {
                                 Thread.Sleep(50);
                                 var res = ApiDomain.I().GetInfoV2(pay.Data.HashKey);

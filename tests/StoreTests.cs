@@ -90,11 +90,12 @@ namespace Tests
         [Fact]
         public void SwitchingChannelMakesANewOrderInItsCurrency()
         {
+            var before = Ui.OrderKeys();
             var payment = OpenPayment();
             var orders = Ui.OrderCount();
             var qr = Ui.Field<Panel>(payment, "qrPanel").BackgroundImage;
 
-            Ui.FindButton(payment, "PayPal").PerformClick();
+            Assert.True(Ui.SwitchEndsTheOldPoll(payment, "PayPal", before));
             Assert.Equal("限时活动: 4.99元", Ui.Field<Label>(payment, "priceLabel").Text);
             Assert.NotSame(qr, Ui.Field<Panel>(payment, "qrPanel").BackgroundImage);
             Assert.Equal(orders + 1, Ui.OrderCount());
@@ -109,17 +110,9 @@ namespace Tests
         [Fact]
         public void UnpaidOrdersStayUnpaidAndAPaidOneInstallsTheGame()
         {
-            List<string> before;
-            lock (Store.Server.Orders)
-            {
-                before = Store.Server.Orders.Keys.ToList();
-            }
+            var before = Ui.OrderKeys();
             var payment = OpenPayment();
-            string order;
-            lock (Store.Server.Orders)
-            {
-                order = Store.Server.Orders.Keys.Except(before).Single();
-            }
+            var order = Ui.OrderKeys().Except(before).Single();
             Ui.PumpUntil(() => false, 500);
             Assert.True(payment.Visible);
             Assert.Equal(0, ApiDomain.I().GetInfoV2(order).Data.Status);
@@ -160,11 +153,17 @@ namespace Tests
         [Fact]
         public void RetentionDialogMakesItsOwnOrderAtTheSalePrice()
         {
-            var orders = Ui.OrderCount();
+            // Form3 opens this dialog, after a card click has chosen the game.
+            Global.Initialize().GameDetailChooseNow = ApiDomain.I().GetGameDetails().Data[0];
+            var before = Ui.OrderKeys();
             var dialog = new Form5();
             Assert.Equal("¥19.00", Ui.Field<Label>(dialog, "priceLabel").Text);
             Assert.Equal("¥29.00", Ui.Field<Label>(dialog, "priceLabel2").Text);
-            Assert.Equal(orders + 1, Ui.OrderCount());
+            Assert.Equal(before.Count + 1, Ui.OrderCount());
+
+            dialog.Show();
+            Assert.True(Ui.SwitchEndsTheOldPoll(dialog, "PayPal", before));
+            Assert.Equal("¥2.99", Ui.Field<Label>(dialog, "priceLabel").Text);
         }
 
         [Fact]

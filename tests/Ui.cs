@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -29,6 +30,9 @@ namespace Tests
         public static void Setup()
         {
             GC.KeepAlive(Store.Server);
+            // The poll loops of earlier tests' windows never end and each holds a pool thread, so
+            // a new window's loop would start late.
+            ThreadPool.SetMinThreads(64, 64);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Global.Initialize().gamePath = Path.Combine(Path.GetTempPath(), "games-" + Guid.NewGuid().ToString("N"));
             Global.Initialize().buyed = false;
@@ -79,6 +83,35 @@ namespace Tests
             {
                 return Store.Server.Orders.Count;
             }
+        }
+
+        public static List<string> OrderKeys()
+        {
+            lock (Store.Server.Orders)
+            {
+                return Store.Server.Orders.Keys.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Clicks a channel while the server holds its orders past the click's 200 ms pause, so a
+        /// poll of the order made before the switch outlasts it. Then pays that order and tells
+        /// whether the window stays, as it does when that order's poll loop has ended.
+        /// </summary>
+        public static bool SwitchEndsTheOldPoll(Form window, string channel, List<string> before)
+        {
+            var old = OrderKeys().Except(before).Single();
+            var held = new ManualResetEvent(false);
+            new Thread(() => { lock (Store.Server.Orders) { held.Set(); Thread.Sleep(400); } }).Start();
+            held.WaitOne();
+            FindButton(window, channel).PerformClick();
+            PumpUntil(() => false, 200);
+            lock (Store.Server.Orders)
+            {
+                Store.Server.Orders[old] = 3;
+            }
+            PumpUntil(() => false, 1000);
+            return window.Visible;
         }
 
         /// <summary>
