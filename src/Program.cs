@@ -256,10 +256,10 @@ namespace WindowsFormsApp1
                 };
 
                 // 计算每行放2个卡片，页面自适应
-                int row = i % 2;
-                int col = i / 2;
-                int x = row * (cardWidth + spacing);
-                int y = col * (cardHeight + spacing) + spacing;
+                int col = i % 2;
+                int row = i / 2;
+                int x = col * (cardWidth + spacing);
+                int y = row * (cardHeight + spacing) + spacing;
 
                 card.Location = new Point(x, y);
                 contentPanel.Controls.Add(card);
@@ -858,10 +858,10 @@ namespace WindowsFormsApp1
                 };
 
                 // 每行显示2个，axis自适应
-                int row = i % countPerLine;
-                int col = i / countPerLine;
-                int xPos = 10 + row * (itemWidth + spacing);
-                int yPos = startY + col * (itemHeight + spacing);
+                int col = i % countPerLine;
+                int row = i / countPerLine;
+                int xPos = 10 + col * (itemWidth + spacing);
+                int yPos = startY + row * (itemHeight + spacing);
 
                 item.Location = new Point(xPos, yPos);
                 ToolTip toolTip = new ToolTip() { ShowAlways = true };
