@@ -73,7 +73,7 @@ namespace WindowsFormsApp1
             button1.Size = new Size(120, 28);
             button1.Location = new Point(90, 130);
             button1.Text = "开始游戏";
-            button1.Paint += Button1_Paint; ;
+            button1.Paint += Button1_Paint;
             // Each mouse handler changes a flag and then invalidates the button, so Paint runs
             // again with the new colours.
             button1.MouseEnter += (s, e) =>

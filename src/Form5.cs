@@ -71,7 +71,7 @@ namespace WindowsFormsApp1
 
 
             // 在主Panel添加原价标签
-            priceLabel2 = new System.Windows.Forms.Label
+            originalPrice = new System.Windows.Forms.Label
             {
                 Text = "¥28",
                 Font = new System.Drawing.Font("微软雅黑", 10, System.Drawing.FontStyle.Strikeout),
@@ -82,7 +82,7 @@ namespace WindowsFormsApp1
             };
 
             // 添加到主Panel
-            mainpanel.Controls.Add(priceLabel2);
+            mainpanel.Controls.Add(originalPrice);
             // 创建二维码Panel
             qrPanel = new Panel
             {
@@ -98,7 +98,7 @@ namespace WindowsFormsApp1
 
 
             // 创建关闭按钮
-            var closeBtn2 = new System.Windows.Forms.Button
+            var closeBtn = new System.Windows.Forms.Button
             {
                 Text = "×",
                 Font = new System.Drawing.Font("Arial", 28, FontStyle.Bold),
@@ -113,8 +113,8 @@ namespace WindowsFormsApp1
             // Application.Exit closes every open form, not just this dialog.
             // Under Mono, Application.Exit from this modal dialog ends only the dialog's loop and
             // Form3's OnClosed never runs, so the process is ended here as well.
-            closeBtn2.Click += (s, e) => { Application.Exit() ; Environment.Exit(0); };
-            mainpanel.Controls.Add(closeBtn2);
+            closeBtn.Click += (s, e) => { Application.Exit() ; Environment.Exit(0); };
+            mainpanel.Controls.Add(closeBtn);
 
             // When pdm is null, no channel buttons are created and no payment is started, so the
             // price labels and QR code keep their initial content.
@@ -127,14 +127,14 @@ namespace WindowsFormsApp1
                 foreach (var item in Global.Initialize().pdm.Channels)
                 {
                     // 创建支付方式按钮
-                    var wechatBtn = new System.Windows.Forms.Button
+                    var channelBtn = new System.Windows.Forms.Button
                     {
                         Text = item.Name,
                         Font = new System.Drawing.Font("微软雅黑", 10),
                         ForeColor = System.Drawing.Color.White,
                         BackColor = System.Drawing.Color.Transparent,
                         Size = new System.Drawing.Size(130, 30),
-                        Location = new System.Drawing.Point(120, (index) * 40 + 10),
+                        Location = new System.Drawing.Point(120, index * 40 + 10),
                         Cursor = System.Windows.Forms.Cursors.Hand,
                         Image = new Bitmap(Global.Initialize().LoadByHttpWebRequest(item.Icon), new System.Drawing.Size(20, 16)), // 支付方式图标
                         ImageAlign = System.Drawing.ContentAlignment.MiddleLeft,
@@ -156,7 +156,7 @@ namespace WindowsFormsApp1
                     // Clearing paying makes any running poll loop stop at its next check. A loop
                     // that misses the cleared flag during the 200 ms pause still stops, as
                     // StartPaying begins a new round.
-                    wechatBtn.Click += (s, e) => {
+                    channelBtn.Click += (s, e) => {
                         //切换所有
                         paying = false;
                         Thread.Sleep(200);
@@ -171,18 +171,18 @@ namespace WindowsFormsApp1
                                 button.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(100, 100, 100);
                             }
                         }
-                        wechatBtn.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(200, 49, 49);
+                        channelBtn.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(200, 49, 49);
                         // 支付方式选择逻辑放在这里
                         StartPaying(item);
                     };
 
                     // 添加到右侧Panel
-                    rightPanel.Controls.Add(wechatBtn);
+                    rightPanel.Controls.Add(channelBtn);
                     // The first channel is highlighted and its order created during construction,
                     // so a QR code is already in place when the form first appears.
                     if(index == 0)
                     {
-                        wechatBtn.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(200, 49, 49);
+                        channelBtn.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(200, 49, 49);
                         StartPaying(item);
                     }
                     index++;
@@ -225,7 +225,7 @@ namespace WindowsFormsApp1
                             // The sale price goes in the large label and the regular price in the
                             // struck-through one.
                             priceLabel.Text = $"¥{getInstaller.Data[0].SalePrice}";
-                            priceLabel2.Text = $"¥{getInstaller.Data[0].Price}";
+                            originalPrice.Text = $"¥{getInstaller.Data[0].Price}";
                             qrPanel.BackgroundImage = Global.Initialize().GenerateQrCode(getPayV2.Data.QrUrl, 105, 105);
                             // The loop runs on a thread-pool thread and captures this call's
                             // getPayV2, so each loop polls only its own order's hash key. It calls
@@ -257,12 +257,12 @@ namespace WindowsFormsApp1
                                                 Thread.Sleep(50);
                                                 // The download URL comes from GetGameUrl for the key
                                                 // of the game held in Global's GameDetailChooseNow.
-                                                var form3 = new Progress2(ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key).Data.Url);
+                                                var progress2 = new Progress2(ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key).Data.Url);
                                                 this.Hide();
                                                 // If this form was opened with ShowDialog, setting
                                                 // DialogResult ends that call with OK.
                                                 DialogResult = DialogResult.OK;
-                                                form3.Show();
+                                                progress2.Show();
                                             }));
                                             paying = false;
                                         }
@@ -290,6 +290,6 @@ namespace WindowsFormsApp1
         private Panel mainpanel;
         private Panel rightPanel;
         private Label priceLabel;
-        private Label priceLabel2;
+        private Label originalPrice;
     }
 }

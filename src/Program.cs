@@ -206,8 +206,8 @@ namespace WindowsFormsApp1
                 card.Description = cardData.Description;
                 // A tooltip shows the full description, which may not fit the card's description
                 // label.
-                ToolTip tao = new ToolTip() { ShowAlways = true };
-                tao.SetToolTip(card.lblDesc,cardData.Description); 
+                ToolTip toolTip = new ToolTip() { ShowAlways = true };
+                toolTip.SetToolTip(card.lblDesc,cardData.Description); 
 
                 card.ButtonText = "立即安装";
                 // The image is downloaded now rather than lazily, so slow image URLs delay
@@ -237,8 +237,8 @@ namespace WindowsFormsApp1
                                 Thread.Sleep(50);
                                 // Runs on the UI thread, so the server call for the download URL
                                 // blocks the window until it returns.
-                                var success = ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key);
-                                Progress2 progress2 = new Progress2(success.Data.Url);
+                                var gameUrl = ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key);
+                                Progress2 progress2 = new Progress2(gameUrl.Data.Url);
                                 Hide();
                                 progress2.Show();
                             }));
@@ -516,13 +516,13 @@ namespace WindowsFormsApp1
             topBanner1.BackColor = Color.FromArgb(20, 20, 20);
             topBanner.BackColor = Color.Transparent;
 
-            // 顶栏标题
-            var titleLabel = new Panel();
-            titleLabel.Size = new Size(24, 24);
-            titleLabel.Location = new Point(8, 8);
-            titleLabel.BackgroundImage = WindowsFormsApp1.Properties.Resources.图标;
-            titleLabel.BackColor = Color.Transparent;
-            topBanner1.Controls.Add(titleLabel);
+            // 左上角图标
+            var iconBox = new Panel();
+            iconBox.Size = new Size(24, 24);
+            iconBox.Location = new Point(8, 8);
+            iconBox.BackgroundImage = WindowsFormsApp1.Properties.Resources.图标;
+            iconBox.BackColor = Color.Transparent;
+            topBanner1.Controls.Add(iconBox);
 
             this.Controls.Add(topBanner);
             this.Controls.Add(topBanner1);
@@ -618,7 +618,7 @@ namespace WindowsFormsApp1
             qrPanel.Location = new Point(10, 30);
             qrPanel.BackColor = Color.White;
             // Initial QR image shown until StartPaying replaces it with the server's QrUrl.
-            qrPanel.BackgroundImage = Global.Initialize().GenerateQrCode("http://www.baidu.com", 150, 150); ;
+            qrPanel.BackgroundImage = Global.Initialize().GenerateQrCode("http://www.baidu.com", 150, 150);
             rightPanel.Controls.Add(qrPanel);
 
             // 扫码提示
@@ -645,30 +645,30 @@ namespace WindowsFormsApp1
                 var i = 0;
                 foreach (var item in Global.Initialize().pdm.Channels)
                 {
-                    // 微信按钮
-                    var wechatBtn = new Button();
-                    wechatBtn.Text = item.Name;
-                    wechatBtn.Font = new Font("微软雅黑", 10);
-                    wechatBtn.ForeColor = Color.White;
-                    wechatBtn.BackColor = Color.Transparent; // 设置为透明背景
-                    wechatBtn.Size = new Size(123, 30);
+                    // 支付方式按钮
+                    var channelBtn = new Button();
+                    channelBtn.Text = item.Name;
+                    channelBtn.Font = new Font("微软雅黑", 10);
+                    channelBtn.ForeColor = Color.White;
+                    channelBtn.BackColor = Color.Transparent; // 设置为透明背景
+                    channelBtn.Size = new Size(123, 30);
                     // Buttons stack downward 40 px apart from y=100: the first at 100, the second
                     // at 140.
-                    wechatBtn.Location = new Point(180, i * 40 + 100);
-                    wechatBtn.Cursor = Cursors.Hand;
+                    channelBtn.Location = new Point(180, i * 40 + 100);
+                    channelBtn.Cursor = Cursors.Hand;
                     // Each channel icon is downloaded synchronously and scaled into a 20x16
                     // bitmap.
-                    wechatBtn.Image = new Bitmap(Global.Initialize().LoadByHttpWebRequest(item.Icon), new Size(20, 16));
-                    wechatBtn.ImageAlign = ContentAlignment.MiddleLeft;
+                    channelBtn.Image = new Bitmap(Global.Initialize().LoadByHttpWebRequest(item.Icon), new Size(20, 16));
+                    channelBtn.ImageAlign = ContentAlignment.MiddleLeft;
 
-                    wechatBtn.TextAlign = ContentAlignment.MiddleRight;
-                    wechatBtn.Padding = new Padding(5, 0, 5, 0);
-                    wechatBtn.FlatStyle = FlatStyle.Flat;
-                    wechatBtn.FlatAppearance.BorderSize = 1;
-                    wechatBtn.FlatAppearance.BorderColor = Color.FromArgb(100, 100, 100);
-                    wechatBtn.FlatAppearance.MouseOverBackColor = Color.Transparent;
-                    wechatBtn.FlatAppearance.MouseDownBackColor = Color.Transparent;
-                    wechatBtn.Click += (s, e) =>
+                    channelBtn.TextAlign = ContentAlignment.MiddleRight;
+                    channelBtn.Padding = new Padding(5, 0, 5, 0);
+                    channelBtn.FlatStyle = FlatStyle.Flat;
+                    channelBtn.FlatAppearance.BorderSize = 1;
+                    channelBtn.FlatAppearance.BorderColor = Color.FromArgb(100, 100, 100);
+                    channelBtn.FlatAppearance.MouseOverBackColor = Color.Transparent;
+                    channelBtn.FlatAppearance.MouseDownBackColor = Color.Transparent;
+                    channelBtn.Click += (s, e) =>
                     {
                         // Clears the flag the polling task checks on each pass before a new order
                         // is started for the chosen channel.
@@ -685,15 +685,15 @@ namespace WindowsFormsApp1
                             }
                         }
 
-                        wechatBtn.FlatAppearance.BorderColor = Color.FromArgb(200, 49, 49);
+                        channelBtn.FlatAppearance.BorderColor = Color.FromArgb(200, 49, 49);
                         StartPaying(item);
                     };
-                    rightPanel.Controls.Add(wechatBtn);
+                    rightPanel.Controls.Add(channelBtn);
                     // The first channel is preselected and its order is started immediately while
                     // the form is being built.
                     if (i == 0)
                     {
-                        wechatBtn.FlatAppearance.BorderColor = Color.FromArgb(200, 49, 49);
+                        channelBtn.FlatAppearance.BorderColor = Color.FromArgb(200, 49, 49);
 
                         StartPaying(item);
                     }
@@ -787,8 +787,8 @@ namespace WindowsFormsApp1
                                             // Requires GameDetailChooseNow to have been set by a
                                             // Form2 card click; its Key selects which game's
                                             // download URL is requested.
-                                            var success = ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key);
-                                            Progress2 progress2 = new Progress2(success.Data.Url);
+                                            var gameUrl = ApiDomain.I().GetGameUrl(Global.Initialize().GameDetailChooseNow.Key);
+                                            Progress2 progress2 = new Progress2(gameUrl.Data.Url);
                                             Hide();
                                             progress2.Show();
                                         }));

@@ -158,7 +158,7 @@ namespace Tests
             var before = Ui.OrderKeys();
             var dialog = new Form5();
             Assert.Equal("¥19.00", Ui.Field<Label>(dialog, "priceLabel").Text);
-            Assert.Equal("¥29.00", Ui.Field<Label>(dialog, "priceLabel2").Text);
+            Assert.Equal("¥29.00", Ui.Field<Label>(dialog, "originalPrice").Text);
             Assert.Equal(before.Count + 1, Ui.OrderCount());
 
             dialog.Show();
