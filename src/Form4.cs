@@ -166,7 +166,7 @@ namespace WindowsFormsApp1
             // D:\Games\X and a launcher bin\game.exe give D:\Games\X\bin\game.exe. If the launcher
             // name is an absolute path, Combine returns it alone.
             var exepath = Path.Combine(Global.Initialize().gamePath, Global.Initialize().GameDetailChooseNow.Launcher);
-            LogHelp.Info($"{exepath}");
+            LogHelp.Info(exepath);
             if (File.Exists(exepath))
             {
                 // The launcher's file name is also used as the shortcut name. A launcher
@@ -235,7 +235,7 @@ namespace WindowsFormsApp1
             }
             catch (Exception ex)
             {
-                LogHelp.Error($"{ex.Message}");
+                LogHelp.Error(ex.Message);
             }
         }
 
@@ -277,7 +277,7 @@ namespace WindowsFormsApp1
             }
             catch (Exception ex)
             {
-                LogHelp.Error($"{ex.Message}");
+                LogHelp.Error(ex.Message);
             }
         }
 
